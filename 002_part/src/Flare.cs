@@ -1,0 +1,50 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class Flare : MonoBehaviour
+{
+    public float startRange;
+    
+    public float endRange;
+    
+    public int speed;
+    
+    public bool startFirst;
+    
+    public Flare()
+    {
+        this.startRange = 50f;
+        this.endRange = 110f;
+        this.speed = 20;
+        this.startFirst = true;
+    }
+    
+    public virtual void Update()
+    {
+        bool inPhase = true;
+        // Half the span between the two levels; with defaults (110 - 50) / 2 = 30, so brightness
+        // swings 30 either side of the midpoint.
+        float amplitude = (float) ((this.endRange - this.startRange) / (float) 2);
+        // Midpoint of the swing; defaults give 30 + 50 = 80, so the sine keeps brightness between
+        // 50 and 110.
+        float center = (float) (amplitude + this.startRange);
+        if (this.startFirst == inPhase)
+        {
+            ((LensFlare) this.gameObject.GetComponent(typeof(LensFlare))).brightness = (float) (center + (float) (Mathf.Sin(Time.time * (float) this.speed) * (float) amplitude));
+        }
+        else
+        {
+            // Negating the amplitude makes the sine start by falling toward startRange instead of
+            // rising toward endRange.
+            if (!this.startFirst)
+            {
+                ((LensFlare) this.gameObject.GetComponent(typeof(LensFlare))).brightness = (float) (center + (float) (Mathf.Sin(Time.time * (float) this.speed) * (float) (-amplitude)));
+            }
+        }
+    }
+    
+    public virtual void Main()
+    {
+    }
+}
