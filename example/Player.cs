@@ -20,9 +20,9 @@ public class Player
         finish = PlayerPrefs.GetInt("Mission_Finish");
     }
 
-    public Car car => Object.FindObjectOfType<Car>();
+    public Car car => Scenes.Field<GameObject>(game, "currentCar").GetComponent<Car>();
     public RCCCarControllerV2 rcc => car.GetComponent<RCCCarControllerV2>();
-    public AirPlaneController plane => Object.FindObjectOfType<AirPlaneController>();
+    public AirPlaneController plane => Scenes.Field<AirPlaneController>(game, "plane");
     public Airport Airport(int i) => Scenes.Field<Airport[]>(game, "airports")[i];
     public Collider CarCollider => car.GetComponentsInChildren<Collider>().First(c => c.CompareTag("CarCollider"));
 
