@@ -93,8 +93,8 @@ namespace UnityEngine
                 double m02 = 2.0 * (x * z + y * w), m12 = 2.0 * (y * z - x * w), m22 = 1 - 2.0 * (x * x + y * y);
                 double m10 = 2.0 * (x * y + z * w), m11 = 1 - 2.0 * (x * x + z * z);
                 double m00 = 1 - 2.0 * (y * y + z * z), m20 = 2.0 * (x * z - y * w);
-                double ax = Math.Asin(Math.Clamp(-m12, -1.0, 1.0)), ay, az;
-                if (Math.Abs(m12) < 0.9999999) { ay = Math.Atan2(m02, m22); az = Math.Atan2(m10, m11); }
+                double cosX = Math.Sqrt(m10 * m10 + m11 * m11), ax = Math.Atan2(-m12, cosX), ay, az;
+                if (cosX > 1e-6) { ay = Math.Atan2(m02, m22); az = Math.Atan2(m10, m11); }
                 else { ay = Math.Atan2(-m20, m00); az = 0; }
                 return new Vector3(Wrap(ax), Wrap(ay), Wrap(az));
             }
