@@ -153,6 +153,7 @@ public static class Scenes
         var t = go.transform;
         var places = new[] { -20f, 20f }.Select(x => Obj("CarPlace", t, new Vector3(x, 0, -40)).transform).ToArray();
         var parking = Obj("ArrowPlaceCarParking", t, new Vector3(30, 0, -10)).transform;
+        Obj("Hangar", t, new Vector3(-60, 0, 0), typeof(Collider), typeof(Renderer), typeof(HideWhenDistant));
         return Wire(go.GetComponent<Airport>(),
             ("planeSpawn", Obj("PlaneSpawn", t, Vector3.zero)),
             ("runwayEdge", Trigger("RunwayEdge", "RunwayEdge", t, new Vector3(0, 0, 300)).gameObject),
@@ -191,7 +192,7 @@ public static class Scenes
 
         var carCamera = Obj("CarCamera", null, typeof(Camera), typeof(RCCCarCamera));
         carCamera.tag = "MainCamera";
-        var airCamera = Obj("AirCamera", null, typeof(Camera), typeof(SmoothFollowCSharp));
+        var airCamera = Obj("AirCamera", null, typeof(Camera), typeof(SmoothFollowCSharp), typeof(DistantObjectsObserver));
         airCamera.tag = "MainCamera";
         airCamera.SetActive(false);
         var waypoint = Obj("Waypoint", null, typeof(Waypoint));
