@@ -47,14 +47,14 @@ public class Player
             .Where(t => t.gameObject.activeSelf && t.name.EndsWith("Panel")).Select(t => t.name);
         Console.WriteLine($"[{step}]");
         if (Shown("InfoPanel")) Console.WriteLine("  info:   " + Text("InfoPanel").Replace("\n", " / "));
-        Console.WriteLine("  gold:   " + Text("Scores1") + (Shown("SpeedText") ? "   speed: " + Text("SpeedText") : ""));
+        if (Shown("Scores1")) Console.WriteLine("  gold:   " + Text("Scores1") + (Shown("SpeedText") ? "   speed: " + Text("SpeedText") : ""));
         Console.WriteLine("  panels: " + string.Join(", ", panels));
     }
 
     // ---- on the ground -------------------------------------------------------------------------
 
     /// <summary>Drives the car in a straight line at 8 m/s and stops it at the target.</summary>
-    public void DriveTo(Vector3 target, Action onTheWay = null)
+    public void DriveTo(Vector3 target)
     {
         var t = car.transform;
         Until(() =>
@@ -70,7 +70,6 @@ public class Player
             t.forward = to;
             t.position += to.normalized * step;
             rcc.speed = 28.8f;
-            onTheWay?.Invoke();
             return false;
         }, 60f, "the car to reach " + target);
         Engine.Step();

@@ -21,7 +21,7 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<(Object obj, float time)> pendingDestroys = new List<(Object, float)>();
-        static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+        static readonly Dictionary<(Type, string), (MethodInfo method, bool takesArg)> methods = new Dictionary<(Type, string), (MethodInfo, bool)>();
         internal static int building;
         static int frameCount;
 
@@ -142,16 +142,17 @@ namespace UnityEngine
         internal static void Invoke(MonoBehaviour mb, string name, object arg = null)
         {
             var key = (mb.GetType(), name);
-            if (!methods.TryGetValue(key, out var m))
+            if (!methods.TryGetValue(key, out var found))
             {
+                MethodInfo m = null;
                 for (var t = mb.GetType(); m == null && t != typeof(MonoBehaviour); t = t.BaseType)
                     m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                         .FirstOrDefault(x => x.Name == name && x.GetParameters().Length <= 1);
-                methods[key] = m;
+                methods[key] = found = (m, m?.GetParameters().Length == 1);
             }
-            if (m == null) return;
+            if (found.method == null) return;
             object result;
-            try { result = m.Invoke(mb, m.GetParameters().Length == 1 ? new[] { arg } : null); }
+            try { result = found.method.Invoke(mb, found.takesArg ? new[] { arg } : null); }
             catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); throw; }
             if (result is IEnumerator routine) mb.StartCoroutine(routine);
         }
@@ -235,12 +236,10 @@ namespace UnityEngine
         public static float timeScale = 1f;
         public static float deltaTime { get; private set; }
         public static float time { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
 
         internal static void Advance(float frame)
         {
-            unscaledDeltaTime = frame;
             unscaledTime += frame;
             deltaTime = frame * timeScale;
             time += deltaTime;
@@ -249,7 +248,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             timeScale = 1f;
-            deltaTime = time = unscaledDeltaTime = unscaledTime = 0f;
+            deltaTime = time = unscaledTime = 0f;
         }
     }
 

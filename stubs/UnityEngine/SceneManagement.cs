@@ -62,7 +62,6 @@ namespace UnityEngine.SceneManagement
             loading = null;
             LoadScene(loadingIndex);
             op.progress = 1f;
-            op.isDone = true;
         }
 
         internal static void Reset()
