@@ -7,25 +7,6 @@ using Xunit;
 public class MissionTests : World
 {
     static int Gold => ShopController.Scores;
-    static Collider Tagged(string tag) => Object.FindObjectsOfType<Collider>().First(c => c.CompareTag(tag));
-
-    static Player Flying()
-    {
-        var p = Game();
-        p.game.CloseLevelWinwons();
-        p.DriveIn();
-        p.TakeOff();
-        return p;
-    }
-
-    static Player Landed()
-    {
-        var p = Flying();
-        p.FlyRings();
-        p.Land();
-        Player.Until(() => Shown("OpenCargoButton"), 60f, "the stop");
-        return p;
-    }
 
     [Fact]
     public void Example_plays_a_mission_to_the_win_and_spends_the_gold_on_a_speed_upgrade()

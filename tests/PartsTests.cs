@@ -177,10 +177,7 @@ public class PartsTests : World
     [Fact]
     public void Air_camera_shakes_above_the_calm_level_with_the_gear_down_but_not_when_paused()
     {
-        var p = Game();
-        p.game.CloseLevelWinwons();
-        p.DriveIn();
-        p.TakeOff();
+        var p = Flying();
         Player.Until(() => { p.SteerTo(p.LitRing.transform.position); return p.plane.transform.position.y > 100; }, 30f, "the climb");
         var camera = Find("AirCamera").transform;
         float Off() => Vector3.Cross(camera.forward, (p.plane.cameraPivot.position - camera.position).normalized).magnitude * Mathf.Rad2Deg;

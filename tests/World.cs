@@ -25,8 +25,18 @@ public abstract class World
         return new Player();
     }
 
+    /// <summary>The game scene with the car loaded and the plane just off the runway.</summary>
+    protected static Player Flying()
+    {
+        var p = Game();
+        p.game.CloseLevelWinwons();
+        p.DriveIn();
+        p.TakeOff();
+        return p;
+    }
+
     protected static GameObject Find(string name) => Engine.Find(name);
-    protected static string Text(string name) => Find(name).GetComponentInChildren<UnityEngine.UI.Text>().text;
+    protected static string Text(string name) => Player.Text(name);
     protected static bool Shown(string name) => Player.Shown(name);
     protected static T Field<T>(object target, string name) => Scenes.Field<T>(target, name);
 }
