@@ -50,12 +50,6 @@ namespace UnityEngine
 
         static T Clone<T>(T original, Transform parent, bool worldSpace) where T : Object
         {
-            if (original is ScriptableObject)
-            {
-                var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-                CopyFields(original, copy, new Dictionary<Object, Object>());
-                return (T)copy;
-            }
             var source = GameObjectOf(original);
             var map = new Dictionary<Object, Object>();
             GameObject root;
@@ -134,7 +128,6 @@ namespace UnityEngine
     public class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
-        internal bool activeSelf_ = true;
 
         public GameObject() : this("New Game Object") { }
 
@@ -157,13 +150,13 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public bool CompareTag(string t) => tag == t;
 
-        public bool activeSelf { get => activeSelf_; internal set => activeSelf_ = value; }
-        public bool activeInHierarchy => !destroyed && activeSelf_ && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        public bool activeSelf { get; internal set; } = true;
+        public bool activeInHierarchy => !destroyed && activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         public void SetActive(bool value)
         {
-            if (activeSelf_ == value) return;
-            activeSelf_ = value;
+            if (activeSelf == value) return;
+            activeSelf = value;
             Engine.Refresh(this);
         }
 
