@@ -252,21 +252,22 @@ public class PartsTests : World
         plane.RegisterCrashedCallback(() => crashes++);
         plane.RegisterPassedRingCallback(() => rings++);
         plane.RegisterMissedRingCallback(() => rings++);
-        plane.SetFlyReady();
-        Engine.Run(3.1f);
         void Hit(string tag) => plane.SendMessage("OnTriggerEnter", Scenes.Trigger(tag, tag, null, Vector3.zero));
+        plane.SetFlyReady();
+        Hit("Enemy");
+        Assert.Equal(1, crashes);
+        Engine.Run(3.1f);
         Hit("WaypointBingo");
         Hit("Waypoint");
-        Assert.Equal((0, 2), (crashes, rings));
+        Hit("Enemy");
+        Assert.Equal((2, 2), (crashes, rings));
         Hit("CarCollider");
         Assert.False(plane.cargoClosed);
-        Assert.Equal(0, crashes);
+        Assert.Equal(2, crashes);
         plane.SetLandReady();
         Hit("Destination");
-        Assert.Equal(0, crashes);
+        Assert.Equal(2, crashes);
         Hit("RunwayEdge");
-        Assert.Equal(1, crashes);
-        Hit("Enemy");
         Assert.Equal(3, crashes);
 
         foreach (var (value, speed) in new[] { (0f, 50f), (0.5f, 350f), (1f, 650f) })

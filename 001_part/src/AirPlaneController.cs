@@ -444,8 +444,8 @@ public class AirPlaneController : MonoBehaviour
 
     /// <summary>
     /// The branches are ordered and only the first match runs. Tagged triggers must come before the
-    /// generic crash branch, or flying through a ring would count as a crash. The Enemy check below
-    /// runs independently and can fire cbCrashed a second time.
+    /// generic crash branch, or flying through a ring would count as a crash. The Enemy check comes
+    /// last, so it crashes the plane even in the first 3 seconds of flight.
     /// </summary>
     void OnTriggerEnter(Collider col)
     {
@@ -507,7 +507,7 @@ public class AirPlaneController : MonoBehaviour
                 cbCrashed();
             }
         }
-        if (col.CompareTag("Enemy"))
+        else if (col.CompareTag("Enemy"))
         {
             Debug.Log("Collider: Bounds", col.gameObject);
             if (cbCrashed != null)
