@@ -29,7 +29,7 @@ public class MissionTests : World
         Assert.Equal(p.car.transform.position, Arrow.Instance.transform.position);
         Assert.False(p.rcc.canControl);
 
-        p.game.CloseLevelWinwons();
+        p.CloseMissionWindow();
         Assert.True(p.rcc.canControl);
         Assert.Equal("Take the car to the airplane", Text("InfoPanel"));
 
@@ -58,7 +58,7 @@ public class MissionTests : World
     public void Takeoff_throttle_spins_the_rotors_and_the_runway_edge_starts_the_flight()
     {
         var p = Game();
-        p.game.CloseLevelWinwons();
+        p.CloseMissionWindow();
         p.DriveIn();
         Assert.False(Shown("EngineSlider"));
         p.game.OnCloseCargoButton();
@@ -80,7 +80,7 @@ public class MissionTests : World
     {
         PlayerPrefs.SetFloat("AirPlane_0 _speed_", 12f);
         var p = Game();
-        p.game.CloseLevelWinwons();
+        p.CloseMissionWindow();
         p.DriveIn();
         p.game.OnCloseCargoButton();
         Find("EngineSlider").GetComponent<Slider>().value = 1f;
@@ -229,7 +229,7 @@ public class MissionTests : World
     {
         PlayerPrefs.SetInt("Mission", 3);
         var p = Game();
-        p.game.CloseLevelWinwons();
+        p.CloseMissionWindow();
         p.DriveIn();
         var inPlane = p.plane.transform.InverseTransformPoint(p.car.transform.position);
         p.TakeOff();
@@ -254,6 +254,7 @@ public class MissionTests : World
         Assert.Equal(gold + 10, Gold);
         Assert.Equal(0f, Time.timeScale);
         Assert.True(Shown("WinPanel"));
+        Assert.False(Shown("Arrow") || Shown("ParkingSquare"));
         Assert.Equal(p.start + p.finish == 1 ? "160" : "150", Text("WinPanel"));
         Assert.Equal(0, PlayerPrefs.GetInt("Mission"));
         p.game.SetPause(false);

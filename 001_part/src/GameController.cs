@@ -655,6 +655,7 @@ public class GameController : MonoBehaviour
         currentCar.GetComponent<Car>().UnregisterWaterCollisionCallback(OnCarWaterCollision);
 
         waypoint.Deactivate();
+        arrow.Deactivate();
     }
 
     #endregion
