@@ -39,16 +39,24 @@ public class Player
         }
     }
 
-    /// <summary>What the player sees: the info panel, the gold, the speed and the open panels.</summary>
+    /// <summary>What the player sees: the info panel, the gold, the speed, the open panels and the arrow.</summary>
     public void Say(string step)
     {
         var canvas = GameObject.Find("Canvas").transform;
         var panels = Enumerable.Range(0, canvas.childCount).Select(canvas.GetChild)
-            .Where(t => t.gameObject.activeSelf && t.name.EndsWith("Panel")).Select(t => t.name);
+            .Where(t => t.gameObject.activeSelf && (t.name.EndsWith("Panel") || t.name == "MissionInfo")).Select(t => t.name);
         Console.WriteLine($"[{step}]");
         if (Shown("InfoPanel")) Console.WriteLine("  info:   " + Text("InfoPanel").Replace("\n", " / "));
         if (Shown("Scores1")) Console.WriteLine("  gold:   " + Text("Scores1") + (Shown("SpeedText") ? "   speed: " + Text("SpeedText") : ""));
         Console.WriteLine("  panels: " + string.Join(", ", panels));
+        if (Shown("Arrow")) Console.WriteLine("  arrow:  to the parking square");
+    }
+
+    /// <summary>The mission window's close button: it hides the window and lets the car drive.</summary>
+    public void CloseMissionWindow()
+    {
+        GameObject.Find("MissionInfo").SetActive(false);
+        game.CloseLevelWinwons();
     }
 
     // ---- on the ground -------------------------------------------------------------------------

@@ -13,8 +13,9 @@ public static class Program
         Engine.Step();
         var player = new Player();
         Console.WriteLine("Briefing:\n  " + Player.Text("MissionInfo").Replace("\n", "\n  "));
+        player.Say("mission window");
 
-        player.game.CloseLevelWinwons();
+        player.CloseMissionWindow();
         Engine.Step();
         player.Say("mission window closed");
 

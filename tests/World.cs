@@ -29,7 +29,7 @@ public abstract class World
     protected static Player Flying()
     {
         var p = Game();
-        p.game.CloseLevelWinwons();
+        p.CloseMissionWindow();
         p.DriveIn();
         p.TakeOff();
         return p;
