@@ -263,6 +263,9 @@ public class PartsTests : World
         Assert.Equal((2, 2), (crashes, rings));
         Hit("CarCollider");
         Assert.False(plane.cargoClosed);
+        plane.SetTakeOffReady();
+        Hit("CarCollider");
+        Hit("WaypointBingo");
         Assert.Equal(2, crashes);
         plane.SetLandReady();
         Hit("Destination");

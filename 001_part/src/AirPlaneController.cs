@@ -444,8 +444,9 @@ public class AirPlaneController : MonoBehaviour
 
     /// <summary>
     /// The branches are ordered and only the first match runs. Tagged triggers must come before the
-    /// generic crash branch, or flying through a ring would count as a crash. The Enemy check comes
-    /// last, so it crashes the plane even in the first 3 seconds of flight.
+    /// generic crash branch, or flying through a ring would count as a crash; on the ground the
+    /// car and the rings never crash the plane. The Enemy check comes last, so it crashes the plane
+    /// even in the first 3 seconds of flight.
     /// </summary>
     void OnTriggerEnter(Collider col)
     {
@@ -499,7 +500,7 @@ public class AirPlaneController : MonoBehaviour
                 cbCrashed();
             }
         }
-        else if (antiCrashTimer < Time.time && !col.CompareTag("Destination"))
+        else if (antiCrashTimer < Time.time && !col.CompareTag("Destination") && !col.CompareTag("CarCollider") && !col.CompareTag("Waypoint") && !col.CompareTag("WaypointBingo"))
         {
             if (cbCrashed != null)
             {
