@@ -13,7 +13,7 @@ public class PartsTests : World
     }
 
     [Fact]
-    public void Distant_objects_hide_when_the_game_starts_and_show_inside_the_observer()
+    public void Distant_objects_hide_each_time_the_game_starts_and_show_inside_the_observer()
     {
         Game();
         var hangars = Object.FindObjectsOfType<HideWhenDistant>();
@@ -28,6 +28,8 @@ public class PartsTests : World
         Assert.False(hangars[1].GetComponent<Renderer>().enabled);
         observer.SendMessage("OnTriggerExit", hangar);
         Assert.False(hangar.GetComponent<Renderer>().enabled);
+        Game();
+        Assert.All(Object.FindObjectsOfType<HideWhenDistant>(), h => Assert.False(h.GetComponent<Renderer>().enabled));
     }
 
     [Fact]

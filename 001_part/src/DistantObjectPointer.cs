@@ -18,7 +18,7 @@ public class HideWhenDistant : MonoBehaviour, IDistant
     private static bool isInited;
 
     /// <summary>
-    /// Set up once and kept across scene loads; nothing is ever removed from the list.
+    /// Set up once and kept across scene loads; a destroyed object leaves the list.
     /// </summary>
     private static void InitStatic()
     {
@@ -41,6 +41,11 @@ public class HideWhenDistant : MonoBehaviour, IDistant
             InitStatic();
         }
         allObjects.Add(this);
+    }
+
+    private void OnDestroy()
+    {
+        allObjects.Remove(this);
     }
 
     private static void SceneChanged(Scene a, Scene next)

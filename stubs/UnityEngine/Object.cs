@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (not Unity itself): objects, game objects and components.
-// A destroyed object reads as null, Instantiate clones a whole hierarchy with its serialized fields,
+// A destroyed object reads as null (enabling or disabling it throws, as in Unity), Instantiate clones a whole hierarchy with its serialized fields,
 // and activation drives Awake, OnEnable and OnDisable as Unity does.
 using System;
 using System.Collections;
@@ -222,7 +222,13 @@ namespace UnityEngine
         public bool enabled
         {
             get => m_Enabled;
-            set { if (m_Enabled == value) return; m_Enabled = value; Engine.Refresh(gameObject); }
+            set
+            {
+                if (destroyed) throw new InvalidOperationException("The " + GetType().Name + " '" + name + "' has been destroyed.");
+                if (m_Enabled == value) return;
+                m_Enabled = value;
+                Engine.Refresh(gameObject);
+            }
         }
     }
 
