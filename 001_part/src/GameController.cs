@@ -922,8 +922,11 @@ public class GameController : MonoBehaviour
 
         SetPause(false);
 
+        // The controls of the phase come back: the car's while driving, the plane's otherwise.
+        bool driving = state.CurrentState == GameState.DriveIn || state.CurrentState == GameState.DriveOut;
         mainPanel.SetActive(true);
-        carControlPanel.SetActive(true);
+        carControlPanel.SetActive(driving);
+        airControlPanel.SetActive(!driving);
         breakCarPanel.SetActive(false);
     }
 
