@@ -239,9 +239,9 @@ public class GameController : MonoBehaviour
         {
             float angle = Vector3.Angle(Arrow.Instance.ParringSguare.transform.forward, currentCar.transform.forward);
             float distance = Vector3.Distance(Arrow.Instance.ParringSguare.transform.position, currentCar.transform.position);           
-            // Parking succeeds below 0.4 speed within 2 units of the square. The computed angle is
-            // not part of the check.
-            if (currentCar.GetComponent<RCCCarControllerV2>().speed < 0.4f && distance < 2)
+            // Parking succeeds below 0.4 speed within 2 units of the square, and not while paused,
+            // for example behind the break-car panel. The computed angle is not part of the check.
+            if (currentCar.GetComponent<RCCCarControllerV2>().speed < 0.4f && distance < 2 && Time.timeScale != 0f)
             {               
                 infoPanel.SetActive(false);
                 AdsManager.Instance.Show("missiontrigger1");
