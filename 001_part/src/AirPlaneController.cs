@@ -372,9 +372,9 @@ public class AirPlaneController : MonoBehaviour
     void UpdateTransform()
     {
         transform.position += transform.forward * Time.deltaTime * speed;
-        // The rotation rate scales with speed. At speed 60, the rotation vector is applied at half
-        // strength each frame, and this does not depend on deltaTime.
-        transform.Rotate(rotation / 2 * speed / 60);
+        // The rotation rate scales with speed and frame time. At speed 60 and 60 frames per second,
+        // the rotation vector is applied at half strength each frame.
+        transform.Rotate(rotation / 2 * speed * Time.deltaTime);
     }
 
     /// <summary>
