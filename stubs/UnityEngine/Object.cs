@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (not Unity itself): objects, game objects and components.
-// A destroyed object reads as null (enabling or disabling it throws, as in Unity), Instantiate clones a whole hierarchy with its serialized fields,
-// and activation drives Awake, OnEnable and OnDisable as Unity does.
+// A destroyed object reads as null (enabling or disabling it throws, as in Unity), Instantiate
+// clones a whole hierarchy with its serialized fields, and activation drives Awake, OnEnable and
+// OnDisable as Unity does.
 using System;
 using System.Collections;
 using System.Collections.Generic;
