@@ -323,10 +323,9 @@ public class AirPlaneController : MonoBehaviour
             {
                 speed += Time.deltaTime * 12f / 2;
             }
-            Vector3 vel = rb.velocity;
             // The upward lift is added only while flying and only until the vertical velocity
             // reaches the band's limit (2, 5 or 9).
-            if (vel.y < 2f && state.CurrentState == State.Fly)
+            if (rb.velocity.y < 2f && state.CurrentState == State.Fly)
             {
                 rb.AddForce(Vector3.up * 8 * Time.deltaTime, ForceMode.Acceleration);
             }
@@ -337,8 +336,7 @@ public class AirPlaneController : MonoBehaviour
             {
                 speed += Time.deltaTime * 18 * 0.5f;
             }
-            Vector3 vel = rb.velocity;
-            if (vel.y < 5 && state.CurrentState == State.Fly)
+            if (rb.velocity.y < 5 && state.CurrentState == State.Fly)
             {
                 rb.AddForce(Vector3.up * 10 * Time.deltaTime, ForceMode.Acceleration);
             }

@@ -22,7 +22,6 @@ public class Airport : MonoBehaviour
 	public GameObject GetRandomPosition(GameObject[] carPrefabs)
 	{
 		int r = Random.Range(0, carPlaces.Length);
-		var car = Instantiate(carPrefabs[Random.Range(0, carPrefabs.Length)], carPlaces[r].transform.position, carPlaces[r].transform.rotation);
-		return car;
+		return Instantiate(carPrefabs[Random.Range(0, carPrefabs.Length)], carPlaces[r].transform.position, carPlaces[r].transform.rotation);
 	}
 }

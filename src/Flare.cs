@@ -22,16 +22,15 @@ public class Flare : MonoBehaviour
     
     public virtual void Update()
     {
-        bool inPhase = true;
         // Half the span between the two levels; with defaults (110 - 50) / 2 = 30, so brightness
         // swings 30 either side of the midpoint.
-        float amplitude = (float) ((this.endRange - this.startRange) / (float) 2);
+        float amplitude = (this.endRange - this.startRange) / 2;
         // Midpoint of the swing; defaults give 30 + 50 = 80, so the sine keeps brightness between
         // 50 and 110.
-        float center = (float) (amplitude + this.startRange);
-        if (this.startFirst == inPhase)
+        float center = amplitude + this.startRange;
+        if (this.startFirst)
         {
-            ((LensFlare) this.gameObject.GetComponent(typeof(LensFlare))).brightness = (float) (center + (float) (Mathf.Sin(Time.time * (float) this.speed) * (float) amplitude));
+            ((LensFlare) this.gameObject.GetComponent(typeof(LensFlare))).brightness = center + Mathf.Sin(Time.time * this.speed) * amplitude;
         }
         else
         {
@@ -39,7 +38,7 @@ public class Flare : MonoBehaviour
             // rising toward endRange.
             if (!this.startFirst)
             {
-                ((LensFlare) this.gameObject.GetComponent(typeof(LensFlare))).brightness = (float) (center + (float) (Mathf.Sin(Time.time * (float) this.speed) * (float) (-amplitude)));
+                ((LensFlare) this.gameObject.GetComponent(typeof(LensFlare))).brightness = center + Mathf.Sin(Time.time * this.speed) * -amplitude;
             }
         }
     }

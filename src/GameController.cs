@@ -878,12 +878,10 @@ public class GameController : MonoBehaviour
 
     void AddScore(int amount)
     {
-        var add = amount;
-
-        reward += add;
+        reward += amount;
         // The shop total is changed directly, so penalties can reduce it, and reward can go
         // negative.
-        ShopController.Scores += add;
+        ShopController.Scores += amount;
 
         scoresText1.text = ShopController.Scores.ToString();
         scoresText2.text = ShopController.Scores.ToString();

@@ -32,13 +32,11 @@ public class Mission
             return;
         }
         startPointIndex = Random.Range(0, airportsCount);
-        int nextIndex;
         // Draws again until the finish differs from the start, which is why at least two airports
         // are required.
         do
         {
-            nextIndex = Random.Range(0, airportsCount);
-            finishPointIndex = nextIndex;
-        } while (nextIndex == startPointIndex);
+            finishPointIndex = Random.Range(0, airportsCount);
+        } while (finishPointIndex == startPointIndex);
     }
 }

@@ -139,7 +139,7 @@ public class ShopController : MonoBehaviour
     /// </summary>
     private void LoadPlane(AirPlane airPlane, int airPlaneIdx)
     {
-        airPlane.owned = PlayerPrefs.GetInt("AirPlane_" + airPlaneIdx + "_owned", 0) == 1 ? true : false;
+        airPlane.owned = PlayerPrefs.GetInt("AirPlane_" + airPlaneIdx + "_owned", 0) == 1;
 
         if (airPlane.owned)
         {
@@ -188,8 +188,6 @@ public class ShopController : MonoBehaviour
 
     void Show(int index)
     {
-        bool curPlaneOwned = true;
-
         if (index < 0 || index >= airPlanes.Length)
         {
             Debug.LogError("Попытка обратиться к несуществующему самолету!");
@@ -204,8 +202,7 @@ public class ShopController : MonoBehaviour
 
         priceText.gameObject.SetActive(!p.owned);
         buyButton.SetActive(!p.owned);
-        // curPlaneOwned is always true, so Play is shown only for owned planes.
-        playButton.SetActive(p.owned == curPlaneOwned);
+        playButton.SetActive(p.owned);
 
         // Both bars are scaled against 12 units: the outer one to base plus max level, the inner
         // one to base plus current level.
@@ -299,7 +296,7 @@ public class ShopController : MonoBehaviour
             ShowFullscreen.Instance.Show("upgrade");
             // Analytics receives the new level as a share of 12, for example base 4 plus level 2
             // sends 0.5.
-            AnalyticsWizard.Instance.BuyUpgrade(1, 1, (airPlanes[currentPlaneIndex].speed.upgradeLevel + airPlanes[currentPlaneIndex].speed.val) / (float)12);
+            AnalyticsWizard.Instance.BuyUpgrade(1, 1, (airPlanes[currentPlaneIndex].speed.upgradeLevel + airPlanes[currentPlaneIndex].speed.val) / 12f);
         }
         else
         {
@@ -323,7 +320,7 @@ public class ShopController : MonoBehaviour
             audioSource.Play();
 
             ShowFullscreen.Instance.Show("upgrade");
-            AnalyticsWizard.Instance.BuyUpgrade(1, 2, (airPlanes[currentPlaneIndex].fuel.upgradeLevel + airPlanes[currentPlaneIndex].fuel.val) / (float)12);
+            AnalyticsWizard.Instance.BuyUpgrade(1, 2, (airPlanes[currentPlaneIndex].fuel.upgradeLevel + airPlanes[currentPlaneIndex].fuel.val) / 12f);
         }
         else
         {
