@@ -726,11 +726,11 @@ public class GameController : MonoBehaviour
 
         float speed;
         float fuel;
-        float cargo;
-        ShopController.LoadPlaneParameters(airPlaneIndex, out speed, out fuel, out cargo);
+        float prestige;
+        ShopController.LoadPlaneParameters(airPlaneIndex, out speed, out fuel, out prestige);
         // Speed and fuel scale linearly with the shop levels. With the defaults, level 3 gives
         // 100+10×3 = 130.
-        plane.Init(planeSpeedMin + planeSpeedMod * speed, planeFuelMin + planeFuelMod * fuel, cargo, takeoffSpeed, planeAcceleration);
+        plane.Init(planeSpeedMin + planeSpeedMod * speed, planeFuelMin + planeFuelMod * fuel, prestige, takeoffSpeed, planeAcceleration);
         
         // DriveIn must start after the plane is created and initialised, because its start handler
         // places the plane and spawns currentCar, which the next line reads.

@@ -51,9 +51,9 @@ public class LandingGear : MonoBehaviour
 public class LandingGearController : MonoBehaviour
 {
     /// <summary>
-    /// This is a rate: exposure changes by 2 per second, so a full fold or unfold takes 0.5 s.
+    /// Exposure changes by 2 per second, so a full fold or unfold takes 0.5 s.
     /// </summary>
-    private const float TIME_TO_MOVE = 2;
+    private const float EXPOSURE_PER_SECOND = 2;
 
     private float gearExposure;
     private LandingGear[] allGears;
@@ -78,12 +78,12 @@ public class LandingGearController : MonoBehaviour
     {
         if (retracted && gearExposure > 0)
         {
-            gearExposure = Mathf.Clamp01(gearExposure - Time.deltaTime * TIME_TO_MOVE);
+            gearExposure = Mathf.Clamp01(gearExposure - Time.deltaTime * EXPOSURE_PER_SECOND);
             if (GearUpdate != null) GearUpdate(gearExposure);
         }
         else if (!retracted && gearExposure < 1)
         {
-            gearExposure = Mathf.Clamp01(gearExposure + Time.deltaTime * TIME_TO_MOVE);
+            gearExposure = Mathf.Clamp01(gearExposure + Time.deltaTime * EXPOSURE_PER_SECOND);
             if (GearUpdate != null) GearUpdate(gearExposure);
         }
     }

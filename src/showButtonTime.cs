@@ -19,7 +19,7 @@ public class showButtonTime : MonoBehaviour
     void OnEnable()
     {
         buttons.SetActive(false);
-        StartCoroutine(SohowButton());
+        StartCoroutine(ShowButton());
     }
     // Update is called once per frame
     void Update()
@@ -27,7 +27,7 @@ public class showButtonTime : MonoBehaviour
         
     }
 
-    private IEnumerator SohowButton()
+    private IEnumerator ShowButton()
     {
         // Real-time waiting keeps counting while Time.timeScale is zero.
         yield return new WaitForSecondsRealtime(timeWait);
