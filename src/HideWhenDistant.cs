@@ -45,7 +45,7 @@ public class HideWhenDistant : MonoBehaviour, IDistant
 
     private void OnDestroy()
     {
-        allObjects.Remove(this);
+        allObjects?.Remove(this);
     }
 
     private static void SceneChanged(Scene a, Scene next)
